@@ -91,9 +91,8 @@ public class HealthTileManager : MonoBehaviour
     {
         foreach (GameObject tile in new List<GameObject>(tiles))
         {
-            // OnTileDestroyed may call DestroyHrad when health reaches zero, which also happens
-            // while clearing old tiles.
-            OnTileDestroyed(tile);
+            // Tiles left from an earlier level are only destroyed; OnTileDestroyed would find no
+            // health left and destroy the new castle.
             if (tile != null)
                 Destroy(tile);
         }
