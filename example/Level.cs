@@ -109,8 +109,7 @@ public static class Level
         perimeter.layer = PerimeterLayer;
         perimeter.AddComponent<PolygonCollider2D>().points = new[]
         {
-            new Vector2(-1.3f, -1.0f), new Vector2(0.4f, -1.3f), new Vector2(1.5f, -0.4f),
-            new Vector2(1.2f, 1.1f), new Vector2(-0.2f, 1.4f), new Vector2(-1.4f, 0.6f)
+            new Vector2(-1.5f, -1.1f), new Vector2(1.3f, -1.3f), new Vector2(1.6f, 1.2f), new Vector2(-1.2f, 1.4f)
         };
         PerimeterAvoider avoider = perimeter.AddComponent<PerimeterAvoider>();
         avoider.layerMask = 1 << PerimeterLayer;
