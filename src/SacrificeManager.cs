@@ -341,7 +341,7 @@ public class SacrificeManager : MonoBehaviour
         {
             // The tile cap is checked while planning, so no more points are planned than tiles can
             // be placed at that moment.
-            if (healthTileManager.limitTiles && healthTileManager.TileCount >= healthTileManager.maxTiles)
+            if (healthTileManager.limitTiles && healthTileManager.TileCount + healthPrefabsToAdd.Count >= healthTileManager.maxTiles)
             {
                 Debug.LogWarning($"MAX TILES REACHED: {healthTileManager.TileCount}/{healthTileManager.maxTiles}. Cannot add more health tiles.");
                 break;
@@ -384,8 +384,8 @@ public class SacrificeManager : MonoBehaviour
             }
         }
 
-        // Points are charged for every planned tile, even one that was not added because the cap
-        // was hit or AddHealthTileFromPrefab returned false.
+        // Points are charged for every planned tile, even one that AddHealthTileFromPrefab did not
+        // add.
         int totalSpent = sacrificeValue - remaining;
 
         if (addedTiles < healthPrefabsToAdd.Count)
