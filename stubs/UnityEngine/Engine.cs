@@ -150,9 +150,9 @@ namespace UnityEngine
             return Live<MonoBehaviour>().Where(b => b.enabled).ToArray();
         }
 
-        internal static IEnumerable<T> Live<T>()
+        internal static IEnumerable<T> Live<T>(bool includeInactive = false)
         {
-            return components.Where(c => !c.destroyed && c.gameObject.activeInHierarchy).OfType<T>();
+            return components.Where(c => !c.destroyed && (includeInactive || c.gameObject.activeInHierarchy)).OfType<T>();
         }
 
         /// <summary>

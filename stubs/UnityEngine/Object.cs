@@ -86,6 +86,11 @@ namespace UnityEngine
             return Engine.Live<T>().ToArray();
         }
 
+        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
+        {
+            return Engine.Live<T>(includeInactive).ToArray();
+        }
+
         public static void DontDestroyOnLoad(Object target)
         {
             ((GameObject)target).keepOnLoad = true;
