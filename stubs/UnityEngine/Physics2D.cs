@@ -42,7 +42,6 @@ namespace UnityEngine
 
     public enum ForceMode2D
     {
-        Force,
         Impulse
     }
 
@@ -75,11 +74,11 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The mass is 1.
+        /// An impulse on a mass of 1.
         /// </summary>
         public void AddForce(Vector2 force, ForceMode2D mode)
         {
-            linearVelocity += mode == ForceMode2D.Impulse ? force : force * Time.fixedDeltaTime;
+            linearVelocity += force;
         }
 
         internal void Step(float dt)
