@@ -322,7 +322,9 @@ public static class Level
         card.AddComponent<CardDragAndDrop>().cardActionType = action;
         CardHoverEffect hover = card.AddComponent<CardHoverEffect>();
         hover.outlineObject = Highlight(card, "Outline").transform;
-        card.AddComponent<SacrificeTarget>().sacrificeValue = value;
+        SacrificeTarget target = card.AddComponent<SacrificeTarget>();
+        target.sacrificeValue = value;
+        target.objectToActivateOnMouseOver = Highlight(card, "Highlight");
         return card;
     }
 
