@@ -21,10 +21,11 @@ public class PerimeterAvoider : MonoBehaviour
 
     private void Awake()
     {
-        // A second instance destroys its own object but still overwrites script below.
+        // A second instance destroys its own object and leaves script on the first.
         if (script != null)
         {
             Destroy(gameObject);
+            return;
         }
         script = this;
         GetPerimeterPoints();
@@ -38,8 +39,7 @@ public class PerimeterAvoider : MonoBehaviour
         polygon = GetComponent<PolygonCollider2D>();
         if (polygon != null)
         {
-            // Polygon points are local; corners are placed by adding the object position, so
-            // rotation and scale are not applied.
+            // Polygon points are local; corners are placed through the object's transform.
             points = polygon.points.ToList();
 
             /*Removing existing corner indicators*/
@@ -53,7 +53,7 @@ public class PerimeterAvoider : MonoBehaviour
             {
                 GameObject corner = new GameObject("Corner");
                 corner.transform.parent = transform;
-                corner.transform.position = transform.position + (Vector3)point;
+                corner.transform.position = transform.TransformPoint(point);
 
                 corners.Add(corner.transform);
             }
@@ -61,7 +61,7 @@ public class PerimeterAvoider : MonoBehaviour
             /*Creating neighbours sorted by how close they are to the centre*/
             foreach (Transform corner in corners)
             {
-                SortedList<float, Transform> neighboursSorted = new SortedList<float, Transform>();
+                List<KeyValuePair<float, Transform>> neighboursSorted = new List<KeyValuePair<float, Transform>>();
                 // For each corner, rank every other corner by how closely its direction matches
                 // the direction to the centre.
                 var vectorToCentre = (transform.position - corner.position).normalized;
@@ -72,15 +72,16 @@ public class PerimeterAvoider : MonoBehaviour
                     var vectorToNeighbour = (other.position - corner.position).normalized;
 
                     float cosAngle = Vector3.Dot(vectorToCentre, vectorToNeighbour);
-                    // Keys are negated cosines so the closest-to-centre direction sorts first; two
-                    // equal keys make Add throw.
-                    neighboursSorted.Add(-cosAngle, other);
+                    // Keys are negated cosines so the closest-to-centre direction sorts first; equal
+                    // keys, as in a symmetric outline, keep their order.
+                    neighboursSorted.Add(new KeyValuePair<float, Transform>(-cosAngle, other));
                 }
+                neighboursSorted = neighboursSorted.OrderBy(pair => pair.Key).ToList();
                 // Drops the most centre-facing corner, taken as lying across the shape rather than
                 // along an edge.
                 neighboursSorted.RemoveAt(0);
 
-                var neighbourList = neighboursSorted.Values.ToList();
+                var neighbourList = neighboursSorted.Select(pair => pair.Value).ToList();
                 neighbours.Add(corner, neighbourList);
             }
         }
@@ -113,8 +114,8 @@ public class PerimeterAvoider : MonoBehaviour
     private RaycastHit2D? GetPerimeterIntersection(Vector3 start, Vector3 end)
     {
         Vector2 direction = end - start;
-        // Only the first hit within 100 units counts; farther obstacles are ignored.
-        RaycastHit2D[] hits = Physics2D.RaycastAll(start, direction.normalized, 100f, layerMask); /*Limited to 100 units*/
+        // Only the first hit between start and end counts; obstacles beyond the end are ignored.
+        RaycastHit2D[] hits = Physics2D.RaycastAll(start, direction.normalized, direction.magnitude, layerMask); /*Limited to the target*/
         if (hits.Length > 0)
         {
             return hits[0];
@@ -156,9 +157,10 @@ public class PerimeterAvoider : MonoBehaviour
 
             List<Transform> path = new List<Transform>();
             path.Add(closestCorner);
-            // Assumes at least one corner is both on the normal side of the hit and a neighbour;
-            // otherwise this index throws.
-            path.Add(pathCorner[0]);
+            // Without a corner both on the normal side of the hit and a neighbour, the path goes
+            // from the closest corner straight to the target.
+            if (pathCorner.Count > 0)
+                path.Add(pathCorner[0]);
             path.Add(target);
 
             return path;

@@ -38,6 +38,12 @@ public class PerimeterTests
         Stopped();
         Assert.Equal(new[] { new Vector3(3f, 3f, 0f) }, Path(-3f, 3f, 3f, 3f));
         Assert.Equal(new[] { new Vector3(1.3f, -1.3f, 0f), new Vector3(3f, 1f, 0f) }, Path(-3f, -2f, 3f, 1f));
+        Assert.Equal(new[] { new Vector3(-3f, 0f, 0f) }, Path(-5f, 0f, -3f, 0f));
+
+        PerimeterAvoider first = PerimeterAvoider.script;
+        new GameObject("Second").AddComponent<PerimeterAvoider>();
+        Play.Run(0.05f);
+        Assert.Same(first, PerimeterAvoider.script);
     }
 
     [Fact]
@@ -50,5 +56,23 @@ public class PerimeterTests
 
         Assert.Equal(new[] { new Vector3(-1.5f, -1.1f, 0f), new Vector3(1.3f, -1.3f, 0f), new Vector3(3f, 0f, 0f) }, Path(-3f, 0f, 3f, 0f));
         Assert.Equal(new[] { new Vector3(1.3f, -1.3f, 0f), new Vector3(1.6f, 1.2f, 0f), new Vector3(0f, 2f, 0f) }, Path(0f, -2f, 0f, 2f));
+    }
+
+    [Fact]
+    public void ASquareOutlineAndATriangleWithNoNeighbourBehindTheHitStillGivePaths()
+    {
+        Stopped();
+        castle.position = new Vector3(-8f, 1f, 0f);
+        PerimeterAvoider avoider = PerimeterAvoider.script;
+        PolygonCollider2D polygon = avoider.GetComponent<PolygonCollider2D>();
+        polygon.points = new[] { new Vector2(-1f, -1f), new Vector2(1f, -1f), new Vector2(1f, 1f), new Vector2(-1f, 1f) };
+        avoider.enabled = false;
+        avoider.enabled = true;
+        Assert.Equal(new[] { new Vector3(-1f, -1f, 0f), new Vector3(1f, -1f, 0f), new Vector3(3f, 0f, 0f) }, Path(-3f, 0f, 3f, 0f));
+
+        polygon.points = new[] { new Vector2(-1f, -1f), new Vector2(-1f, 1f), new Vector2(2f, 0.2f) };
+        avoider.enabled = false;
+        avoider.enabled = true;
+        Assert.Equal(new[] { new Vector3(-1f, -1f, 0f), new Vector3(0f, -0.5f, 0f) }, Path(-3f, -0.5f, 0f, -0.5f));
     }
 }
