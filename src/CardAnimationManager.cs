@@ -27,8 +27,9 @@ public class CardAnimationManager : MonoBehaviour
         // Only the first batch of draws is staggered; the flag clears once the queue first drains.
         if (isInitialDraw)
         {
-            // Add delay between initial card draws
-            float delay = animationQueue.Count * initialDrawDelay;
+            // Add delay between initial card draws; the queue plays them one after another, so
+            // each card waits one fixed delay after the card before it.
+            float delay = isAnimating ? initialDrawDelay : 0f;
             animationQueue.Enqueue(AnimateInitialDrawCoroutine(card, drawPilePosition, handSlot, delay));
         }
         else

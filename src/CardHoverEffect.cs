@@ -68,7 +68,13 @@ public class CardHoverEffect : MonoBehaviour
         if (sr == null) return;
         
         // ✅ Uppdatera drag-status och hover-effekt
+        bool wasDragging = isDragging;
         isDragging = drag != null && drag.IsDragging;
+        // Where a drag ends, snapped back or not, becomes the card's rest position.
+        if (wasDragging && !isDragging)
+        {
+            baseLocalPos = transform.localPosition;
+        }
         HandleHoverEffect();
     }
 
@@ -115,8 +121,11 @@ public class CardHoverEffect : MonoBehaviour
             }
         }
 
-        // ✅ Animera position
-    transform.localPosition = Vector3.Lerp(transform.localPosition, targetPos, Time.deltaTime * hoverSpeed);
+        // ✅ Animera position; a dragged card follows the mouse alone
+        if (!isDragging)
+        {
+            transform.localPosition = Vector3.Lerp(transform.localPosition, targetPos, Time.deltaTime * hoverSpeed);
+        }
     }
 
     // ✅ Metod för att avaktivera outline av hover-effekt

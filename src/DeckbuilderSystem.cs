@@ -291,7 +291,7 @@ public class DeckbuilderSystem : MonoBehaviour
     
     /// <summary>
     /// Each card fills at most one requested value, and each value is crossed off once; the scan
-    /// stops when nothing is left to find.
+    /// stops when nothing is left to find. A card found by an earlier scan is not matched again.
     /// </summary>
     void FindMatchingCardsInPile(Transform pile, List<int> valuesToFind, List<GameObject> foundCards)
     {
@@ -299,7 +299,7 @@ public class DeckbuilderSystem : MonoBehaviour
         {
             GameObject card = pile.GetChild(pileIndex).gameObject;
             
-            if (cardValueCache.TryGetValue(card, out int cardValue))
+            if (!foundCards.Contains(card) && cardValueCache.TryGetValue(card, out int cardValue))
             {
                 for (int i = 0; i < valuesToFind.Count; i++)
                 {

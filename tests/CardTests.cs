@@ -39,6 +39,12 @@ public class CardTests
         Assert.Same(deck.handSlots.GetChild(1), card.parent);
         Assert.True(card.localPosition.magnitude < 0.35f);
         Assert.Equal(3, deck.handSlots.childCount);
+
+        // Without snap-back the card stays where it was dropped.
+        card.GetComponent<CardDragAndDrop>().snapBackIfNoTarget = false;
+        Play.Drag(card.position, new Vector3(3f, -1.5f, 0f));
+        Play.Run(1f);
+        Assert.True(Vector2.Distance(card.position, new Vector2(3f, -1.5f)) < 0.7f);
     }
 
     [Fact]

@@ -96,5 +96,11 @@ public class DeckTests
         Assert.Equal(5, values.Count);
         Assert.Contains(three.GetComponent<CardDragAndDrop>(), Hand(deck));
         Assert.Equal(new[] { 1, 1, 2, 3, 3 }, values.OrderBy(v => v));
+
+        // One 2 stays in the draw pile and the other goes to the discard.
+        deck.drawPile.Cast<Transform>().First(c => c.GetComponent<SacrificeTarget>().sacrificeValue == 2).SetParent(deck.discardPile);
+        deck.DrawCardsWithValues(new List<int> { 2, 2 });
+        Play.Run(2.5f);
+        Assert.Equal(7, Hand(deck).Count);
     }
 }
