@@ -382,10 +382,14 @@ public class SacrificeManager : MonoBehaviour
             {
                 addedTiles++;
             }
+            else
+            {
+                remaining += GetPrefabSacrificeValue(prefab);
+            }
         }
 
-        // Points are charged for every planned tile, even one that AddHealthTileFromPrefab did not
-        // add.
+        // Points are charged only for added tiles; one that AddHealthTileFromPrefab did not add is
+        // given back above.
         int totalSpent = sacrificeValue - remaining;
 
         if (addedTiles < healthPrefabsToAdd.Count)

@@ -154,6 +154,12 @@ public class SacrificeTarget : MonoBehaviour
             }
         }
 
+        // OnMouseOver stops once the cursor has left, so a release anywhere is caught here.
+        if (isBeingSacrificed && !Input.GetMouseButton(1))
+        {
+            CancelSacrifice();
+        }
+
         if (isBeingSacrificed)
         {
             // Update sacrifice progress
@@ -236,9 +242,10 @@ public class SacrificeTarget : MonoBehaviour
         CardDragAndDrop cardComponent = GetComponent<CardDragAndDrop>();
         
         // A card is handed to SacrificeManager.SacrificeCard and is neither destroyed nor given
-        // sacrificeValue here; isBeingSacrificed stays true.
+        // sacrificeValue here; its sacrifice ends, so a later draw does not sacrifice it again.
         if (cardComponent != null)
         {
+            isBeingSacrificed = false;
             // This is a card, tell the sacrifice manager about it
             Debug.Log("Attempting to sacrifice card through SacrificeManager");
             

@@ -30,6 +30,19 @@ public class SacrificeTests
         Assert.DoesNotContain(tile, HealthTileManager.tiles);
         Assert.Equal(count - 1, manager.TileCount);
         Assert.Equal(2 + value, Play.Points());
+
+        // A card goes to the discard, and is not sacrificed again when it is next drawn.
+        DeckbuilderSystem deck = Play.Find<DeckbuilderSystem>();
+        Transform card = deck.handSlots.GetChild(1).GetChild(0);
+        Play.Hold(card.position, 1, 2.1f);
+        int points = 2 + value + card.GetComponent<SacrificeTarget>().sacrificeValue;
+        Assert.Equal(points, Play.Points());
+        deck.MoveAllCardsFromDiscardToDraw();
+        card.SetAsFirstSibling();
+        deck.DrawCard();
+        Play.Run(2f);
+        Assert.Equal(deck.handSlots, card.parent.parent);
+        Assert.Equal(points, Play.Points());
     }
 
     [Fact]
@@ -43,5 +56,17 @@ public class SacrificeTests
         Assert.Equal(new Vector3(1f, 2.5f, 0f), soldier.transform.position);
         Assert.Equal(0, Play.Points());
         Assert.Equal(0, Play.Playing(SoundEvent.Sacraficing));
+
+        // Letting go after the cursor has left cancels too.
+        Play.Mouse(soldier.transform.position);
+        Play.Run(0.1f);
+        Input.SetButton(1, true);
+        Play.Run(0.5f);
+        Play.Mouse(new Vector3(3f, -1.5f, 0f));
+        Play.Run(0.1f);
+        Input.SetButton(1, false);
+        Play.Run(2f);
+        Assert.True(soldier != null);
+        Assert.Equal(0, Play.Points());
     }
 }
