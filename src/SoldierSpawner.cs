@@ -123,9 +123,8 @@ public class SoldierSpawner : MonoBehaviour
     // Coroutine to spawn multiple units with delay
     private System.Collections.IEnumerator SpawnMultipleUnits(int value, int count)
     {
-        // This only waits a fixed half second and does not check the flag again, so two
-        // overlapping groups can both run and both clear and fill currentSpawnGroup.
-        if (isProcessingMultiSpawn)
+        // Waits in half-second steps until the group before it has finished.
+        while (isProcessingMultiSpawn)
         {
             Debug.Log("Already processing a multi-spawn. Queuing...");
             // Wait for current spawn to finish, then start this one
@@ -232,6 +231,8 @@ public class SoldierSpawner : MonoBehaviour
                 
                 Vector3 validPos = FindValidPositionNear(candidatePos);
                 positions.Add(validPos);
+                // Reserved at once, so the next unit aimed at the same spot is moved off it.
+                RegisterSpawnPosition(validPos);
             }
         }
         

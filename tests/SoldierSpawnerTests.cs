@@ -26,5 +26,11 @@ public class SoldierSpawnerTests
         Assert.Equal(4, ring.Length);
         Assert.All(ring, p => Assert.InRange(Vector3.Distance(p, spawner.spawnPoint.position), 0.4f, spawner.spawnRadius * 2f));
         Assert.All(ring, p => Assert.Equal(1, ring.Count(q => Vector3.Distance(p, q) < spawner.unitSpacing)));
+
+        spawner.SpawnMultipleByValue(2, 9);
+        Play.Run(1.5f);
+        Vector3[] grid = Object.FindObjectsOfType<UnitController>().Where(u => u.name == "Soldier(Clone)").Skip(5).Select(u => u.transform.position).ToArray();
+        Assert.Equal(9, grid.Length);
+        Assert.All(grid, p => Assert.Equal(1, grid.Count(q => Vector3.Distance(p, q) < spawner.unitSpacing)));
     }
 }
