@@ -262,6 +262,12 @@ public class SimpleSoundManager : MonoBehaviour
             return null;
         }
 
+        if (!soundDictionary.ContainsKey(soundEvent))
+        {
+            Debug.LogWarning($"No sound clip found for: {soundEvent}");
+            return null;
+        }
+
         AudioSource source = GetAudioSourceFromPool(soundEvent);
         if (source == null) return null;
 
@@ -271,8 +277,8 @@ public class SimpleSoundManager : MonoBehaviour
         source.gameObject.SetActive(true);
         source.Play();
 
-        // This indexer throws if soundEvent is not registered. Also, if none of the custom clips
-        // belong to any event, the source is never queued again when it returns.
+        // A custom clip that belongs to no event sends its source back to this event's pool when
+        // it returns.
         SoundClip clipData = soundDictionary[soundEvent];
         if (!clipData.loop)
         {
@@ -421,14 +427,22 @@ public class SimpleSoundManager : MonoBehaviour
 
         if (source != null && source.isPlaying)
         {
-            // The total wait is the longer of delay and the clip length. For example, a 3.5 s clip
-            // with a 2 s lifetime waits 2 s and then 1.5 s more, while a 1 s clip just waits 2 s.
-            yield return new WaitForSeconds(source.clip.length - (delay));
+            // The total wait is the longer of delay and the clip's playing time at its pitch. For
+            // example, a 3.5 s clip at pitch 1 with a 2 s lifetime waits 2 s and then 1.5 s more,
+            // while a 1 s clip just waits 2 s.
+            yield return new WaitForSeconds(source.clip.length / source.pitch - (delay));
         }
 
         if (source != null)
         {
+            // A clip of no event, as from a custom list, cannot lead back to a pool, so the source
+            // is queued to the event it was played for.
+            bool customClip = source.clip != null && GetSoundClipForAudioSource(source) == null;
             ReturnAudioSourceToPool(source);
+            if (customClip)
+            {
+                soundPools[soundEvent].Enqueue(source);
+            }
             // The map entry is removed after the return so that StopSound does not try to stop a
             // coroutine that has finished.
             returnToPoolCoroutines.Remove(source);

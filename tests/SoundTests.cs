@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -36,5 +37,24 @@ public class SoundTests
         Assert.True(loop.isPlaying);
         sound.StopSound(loop);
         Assert.False(loop.isPlaying || loop.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void CustomClipsGoBackToTheEventsPoolSoRepeatedPlaysMakeNoNewSources()
+    {
+        Play.Level();
+        SimpleSoundManager sound = SimpleSoundManager.Instance;
+        List<AudioClip> custom = new List<AudioClip> { AudioClip.Create("Custom", 44100, 1, 44100, false) };
+        int sources = 0;
+        for (int round = 0; round < 2; round++)
+        {
+            for (int i = 0; i < 25; i++)
+            {
+                sound.PlayRandomFromCustomList(SoundEvent.RewardGiven, Vector3.zero, custom);
+            }
+            Play.Run(3f);
+            sources = round == 0 ? Object.FindObjectsOfType<AudioSource>(true).Length : sources;
+        }
+        Assert.Equal(sources, Object.FindObjectsOfType<AudioSource>(true).Length);
     }
 }
