@@ -374,8 +374,8 @@ public class UnitController : MonoBehaviour
         {
             DeselectUnit();
         }
-        SimpleSoundManager.Instance.StopSound(movementAudioSource);
-        SimpleSoundManager.Instance.StopSound(attackAudioSource);
+        SimpleSoundManager.Instance?.StopSound(movementAudioSource);
+        SimpleSoundManager.Instance?.StopSound(attackAudioSource);
         CleanupBeforeDestruction();
     }
 
@@ -569,7 +569,7 @@ public class UnitController : MonoBehaviour
         }
 
         // Movement only starts when a special obstacle is assigned. Otherwise the unit stays where
-        // it is, although the target and the sound are already set.
+        // it is, and the move sound is stopped again.
         if (specialObstacleToAvoid != null)
         {
             currentMovementCoroutine = StartCoroutine(MoveWithSpecialObstacleAvoidance(targetPosition));
@@ -577,6 +577,8 @@ public class UnitController : MonoBehaviour
         else
         {
             Debug.Log("[Unit] No special path found");
+            SimpleSoundManager.Instance?.StopSound(movementAudioSource);
+            movementAudioSource = null;
         }
     }
 
@@ -614,13 +616,20 @@ public class UnitController : MonoBehaviour
         else
         {
             Debug.Log("[Unit] No special path found");
+            SimpleSoundManager.Instance?.StopSound(movementAudioSource);
+            movementAudioSource = null;
         }
     }
 
     IEnumerator DestroyPointIndicatorAfterDelay()
     {
+        // Only the marker of this arrival is removed; a newer order's marker stays.
+        GameObject indicator = currentPointIndicator;
         yield return new WaitForSeconds(pointIndicatorDuration);
-        DestroyPointIndicator();
+        if (currentPointIndicator == indicator)
+        {
+            DestroyPointIndicator();
+        }
     }
 
     IEnumerator MoveWithSpecialObstacleAvoidance(Vector3 target)

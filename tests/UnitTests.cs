@@ -28,6 +28,18 @@ public class UnitTests
     }
 
     [Fact]
+    public void UnitWithoutAnAvoiderStaysPutAndItsMoveSoundStops()
+    {
+        UnitController unit = Ordered("Soldier1", 0);
+        unit.specialObstacleToAvoid = null;
+        Vector3 start = unit.transform.position;
+        Play.Click(new Vector3(-4f, -3.5f, 0f));
+        Play.Run(1f);
+        Assert.Equal(start, unit.transform.position);
+        Assert.Equal(0, Play.Playing(SoundEvent.UnitMove));
+    }
+
+    [Fact]
     public void BumpIntoAnObstacleStopsTheUnit()
     {
         UnitController unit = Ordered("Soldier1", 0);
