@@ -96,8 +96,12 @@ public class EnemyBehavior : MonoBehaviour
         Collider2D[] soldiers = Physics2D.OverlapCircleAll(transform.position, attackRange, soldierLayer);
         if (soldiers.Length > 0)
         {
-            // Takes the first overlap result, not the nearest soldier.
-            currentSoldierTarget = soldiers[0].transform;
+            // Takes the first overlap result, not the nearest soldier, once its centre is in range
+            // as HandleSoldierCombat requires.
+            if (Vector2.Distance(transform.position, soldiers[0].transform.position) <= attackRange)
+            {
+                currentSoldierTarget = soldiers[0].transform;
+            }
         }
     }
 

@@ -128,7 +128,7 @@ public class HealthTileManager : MonoBehaviour
             if (affordablePrefabs.Count == 0)
             {
                 Debug.LogWarning($"Cannot create exact {startingHealth} health with available prefabs.");
-                Debug.LogWarning($"Created {CurrentHealth} health out of {startingHealth} requested.");
+                Debug.LogWarning($"Created {startingHealth - remainingHealth} health out of {startingHealth} requested.");
                 break;
             }
             

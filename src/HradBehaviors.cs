@@ -13,6 +13,8 @@ public class HradBehaviors : MonoBehaviour
     /*Shows how much health the Hrad has*/
     [SerializeField] private float healthDisplay;
 
+    private bool isDestroyed = false;
+
     // Public property to access health from tile manager
     public float Health
     {
@@ -54,6 +56,10 @@ public class HradBehaviors : MonoBehaviour
     // Destroy Castle
     public void DestroyHrad()
     {
+        // Runs once, though several hits may find no health left in the same frame.
+        if (isDestroyed) return;
+        isDestroyed = true;
+
         Debug.Log($"Hrad destroyed! Health was: {Health}");
 
         // Fire event to notify other scripts (like UI)

@@ -38,8 +38,7 @@ public class PathFollower : MonoBehaviour
     {
         pathPoints = new List<WayPoint>();
 
-        // The child index is used for currentTargetIndex, so a non-WayPoint child still counts as
-        // a position and can shift the resume index.
+        // The resume index counts WayPoints only, so other children do not shift it.
         for (int i = 0; i < pathParent.childCount; i++)
         {
             WayPoint waypoint = pathParent.GetChild(i).GetComponent<WayPoint>();
@@ -51,7 +50,7 @@ public class PathFollower : MonoBehaviour
                 // Determine if the enemy was already reaching this point
                 if (waypoint.isReached)
                 {
-                    currentTargetIndex = i + 1;
+                    currentTargetIndex = pathPoints.Count;
                 }
             }
         }
