@@ -21,8 +21,7 @@ public class HealthBarUI : MonoBehaviour
     public void SetHealth(float health)
     {
         Health = health;
-        float formula = (Health / MaxHealth) * Width;
-        this.healthBar.sizeDelta = new Vector2(formula, Height);
+        this.healthBar.sizeDelta = new Vector2((Health / MaxHealth) * Width, Height);
     }
 
     [SerializeField] private RectTransform healthBar;

@@ -341,8 +341,7 @@ public class RewardObject : MonoBehaviour
             // Animate rotation back to normal (only for type 2)
             if (hoverAnimationType == HoverAnimationType.Type2)
             {
-                Vector3 targetRotation = originalRotation;
-                transform.localEulerAngles = Vector3.Lerp(startRotation, targetRotation, t);
+                transform.localEulerAngles = Vector3.Lerp(startRotation, originalRotation, t);
             }
             
             yield return null;
@@ -480,11 +479,8 @@ public class RewardObject : MonoBehaviour
         if (healthManager != null && healthManager.HasSpecialObject() && 
             healthManager.GetCurrentSpecialObject() == gameObject)
         {
-            // Take the current local position
-            Vector3 managerPosition = transform.localPosition;
-            
-            // Update our target position
-            currentTargetPosition = managerPosition;
+            // Take the current local position as our target position
+            currentTargetPosition = transform.localPosition;
         }
     }
     
