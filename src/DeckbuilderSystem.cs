@@ -23,7 +23,7 @@ public class DeckbuilderSystem : MonoBehaviour
     private bool oldShuffle = false;
     
     public bool moveAllCardsFromDiscardToDraw = false;
-    private bool oldmoveAllCardsFromDiscardToDraw = false;
+    private bool oldMoveAllCardsFromDiscardToDraw = false;
     
     public bool drawCard = false;
     private bool oldDrawCard = false;
@@ -81,10 +81,10 @@ public class DeckbuilderSystem : MonoBehaviour
             oldShuffle = shuffle;
         }
         
-        if (moveAllCardsFromDiscardToDraw != oldmoveAllCardsFromDiscardToDraw)
+        if (moveAllCardsFromDiscardToDraw != oldMoveAllCardsFromDiscardToDraw)
         {
             MoveAllCardsFromDiscardToDraw();
-            oldmoveAllCardsFromDiscardToDraw = moveAllCardsFromDiscardToDraw;
+            oldMoveAllCardsFromDiscardToDraw = moveAllCardsFromDiscardToDraw;
         }
         
         if (drawCard != oldDrawCard)

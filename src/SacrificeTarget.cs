@@ -209,8 +209,8 @@ public class SacrificeTarget : MonoBehaviour
         SimpleSoundManager.Instance?.StopSound(sacraficingAudioSource);
         
         // Reset position
-        TileHealth taget = GetComponent<TileHealth>();
-        if(taget != null)
+        TileHealth tileHealth = GetComponent<TileHealth>();
+        if(tileHealth != null)
         {
             HealthTileManager tileManager = FindObjectOfType<HealthTileManager>();
             if (tileManager != null)
@@ -218,7 +218,7 @@ public class SacrificeTarget : MonoBehaviour
                 // Recalculate tile positions, closing gaps
                 tileManager.RecalculatePositionsWithGapClosing();
             }
-            taget.RefreshVisual();
+            tileHealth.RefreshVisual();
         }
         else
         {
