@@ -430,7 +430,7 @@ public class SimpleSoundManager : MonoBehaviour
             // The total wait is the longer of delay and the clip's playing time at its pitch. For
             // example, a 3.5 s clip at pitch 1 with a 2 s lifetime waits 2 s and then 1.5 s more,
             // while a 1 s clip just waits 2 s.
-            yield return new WaitForSeconds(source.clip.length / source.pitch - (delay));
+            yield return new WaitForSeconds(source.clip.length / source.pitch - delay);
         }
 
         if (source != null)

@@ -185,7 +185,7 @@ public class UnitController : MonoBehaviour
 
     void HandleObstacleCollision(GameObject obstacle)
     {
-        Debug.Log($"[Unit] === START OBSTACLE HANDLING ===");
+        Debug.Log("[Unit] === START OBSTACLE HANDLING ===");
 
         isHandlingObstacle = true;
 
@@ -235,7 +235,7 @@ public class UnitController : MonoBehaviour
             rb.AddForce(directionAwayFromObstacle * 3f, ForceMode2D.Impulse);
         }
 
-        Debug.Log($"[Unit] === END OBSTACLE HANDLING ===");
+        Debug.Log("[Unit] === END OBSTACLE HANDLING ===");
 
         // For 0.2 s FixedUpdate skips obstacle checks and the movement loops stay stopped, which
         // lets the impulse carry the unit clear of the obstacle before it is checked again.
